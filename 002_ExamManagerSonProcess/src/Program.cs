@@ -7,6 +7,7 @@ using System.Threading;
 using System.IO;
 using System.Net;
 using Newtonsoft.Json;
+using ExamManager;
 
 namespace ExamManagerSonProcess
 {
