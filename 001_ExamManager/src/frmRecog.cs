@@ -872,6 +872,8 @@ namespace ExamManager
             bThreadStopped = false;
 
             string[] files = Directory.GetFiles(CGlobal.TempPathScanned);
+            // Pairs and consecutive pages need name order, which not every file system lists in.
+            Array.Sort(files);
             int total = files.Count();
             g_nTotalImageCount = files.Count();
             g_nProcessedImageCount = 0;
@@ -2257,6 +2259,7 @@ namespace ExamManager
         void Thread_RecogUpload_old()
         {
             string[] files = Directory.GetFiles(CGlobal.TempPathScanned);
+            Array.Sort(files);
             int total = files.Count();
             StringBuilder str = new StringBuilder(50000);
             PUPIL curPupil = null;
