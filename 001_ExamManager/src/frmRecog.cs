@@ -1055,7 +1055,7 @@ namespace ExamManager
 
         /// <summary>
         /// Old-format counterpart of OnRecogUploadFinished with the _old dialogs. A retry restarts
-        /// Thread_Upload, not Thread_Upload_old.
+        /// Thread_Upload_old.
         /// </summary>
         void OnRecogUploadFinished_old()
         {
@@ -1110,7 +1110,7 @@ namespace ExamManager
 
                     bThreadStopped = false;
                     bStopThread = false;
-                    Thread th = new Thread(Thread_Upload);
+                    Thread th = new Thread(Thread_Upload_old);
                     th.Start();
                 }
             }
@@ -1553,7 +1553,7 @@ namespace ExamManager
 
                         Twain.TwainStateChanged += new EventHandler<Twain32.TwainStateEventArgs>(
                                    _twain_TwainStateChanged);
-
+                        Twain.EndXfer += new EventHandler<Twain32.EndXferEventArgs>(_twain_endxfor);
                         Twain.Acquire();
 
                     }
@@ -2573,6 +2573,7 @@ namespace ExamManager
                     if (errorPupil == null)
                     {
                         errorPupil = new PUPIL();
+                        CGlobal.pupilAry.Add(errorPupil);
                     }
                     errorPupil.fileNameAry.Add(file);
                     errorPupil.errorcode = CGlobal.ERROR_BARCODE;
@@ -2582,10 +2583,10 @@ namespace ExamManager
                 }
                 else
                 {
-                    errorPupil = new PUPIL();
-                    errorPupil.fileNameAry.Add(file);
-                    errorPupil.errorcode = CGlobal.ERROR_BARCODE;
-                    CGlobal.pupilAry.Add(errorPupil);
+                    PUPIL pagePupil = new PUPIL();
+                    pagePupil.fileNameAry.Add(file);
+                    pagePupil.errorcode = CGlobal.ERROR_BARCODE;
+                    CGlobal.pupilAry.Add(pagePupil);
                 }
             }
 

@@ -13,6 +13,7 @@
 #include <string.h>
 #include <strings.h>
 #include <unistd.h>
+#include <errno.h>
 #include <fcntl.h>
 #include <sys/wait.h>
 
@@ -73,12 +74,20 @@ static int run(char *const argv[], char *out, size_t cap)
     size_t n = 0;
     ssize_t r;
     char sink[4096];
-    while ((r = read(fd[0], out && n + 1 < cap ? out + n : sink, out && n + 1 < cap ? cap - 1 - n : sizeof sink)) > 0)
+    /* The host runtime's signals may interrupt the calls: EINTR is retried. */
+    while ((r = read(fd[0], out && n + 1 < cap ? out + n : sink, out && n + 1 < cap ? cap - 1 - n : sizeof sink)) != 0) {
+        if (r < 0) {
+            if (errno == EINTR) continue;
+            break;
+        }
         if (out && n + 1 < cap) n += (size_t)r;
+    }
     close(fd[0]);
     if (out) out[n] = 0;
     int status = 0;
-    waitpid(pid, &status, 0);
+    /* A host that reaps its children itself leaves ECHILD: the output then decides. */
+    while (waitpid(pid, &status, 0) < 0)
+        if (errno != EINTR) return 0;
     return WIFEXITED(status) ? WEXITSTATUS(status) : -1;
 }
 
@@ -174,8 +183,9 @@ int SavePDFPage(int32_t nPage, int32_t nDpi, const uint16_t *szFileName)
     snprintf(num, sizeof num, "%d", nPage + 1);
     snprintf(dpi, sizeof dpi, "%d", nDpi);
     char *argv[] = { "pdftoppm", "-jpeg", "-r", dpi, "-f", num, "-l", num, "-singlefile", g_pdf, prefix, NULL };
-    if (run(argv, NULL, 0) != 0) return 0;
+    run(argv, NULL, 0);
     snprintf(made, sizeof made, "%s.jpg", prefix);
+    if (access(made, F_OK) != 0) return 0;
     if (strcmp(made, out) != 0 && rename(made, out) != 0) return 0;
     return 1;
 }

@@ -8,7 +8,7 @@
                         pupilno are not compared).
   /version              compares the posted {"version"} with --latest and answers
                         {"status":0,"data":{"updatetrategy":..,"appURL":..}}.
-  /download             serves the file given by --download.
+  /download/<name>      serves the file given by --download, under its own name.
 
 usage: server.py PORT [--store DIR] [--latest V] [--strategy N] [--download FILE]
 """
@@ -89,14 +89,15 @@ class Handler(BaseHTTPRequestHandler):
             a, b = version_key(posted), version_key(args.latest)
             newer = (b > a) if a is not None and b is not None else posted != args.latest
             host = '127.0.0.1:%d' % args.port
-            data = {'updatetrategy': args.strategy, 'appURL': 'http://%s/download' % host} if newer \
+            url = 'http://%s/download/%s' % (host, os.path.basename(args.download or 'setup.exe'))
+            data = {'updatetrategy': args.strategy, 'appURL': url} if newer \
                 else {'updatetrategy': 0, 'appURL': ''}
             self.answer(json.dumps({'status': 0, 'data': data}).encode('utf-8'), 'application/json')
         else:
             self.send_error(404)
 
     def do_GET(self):
-        if self.path.strip('/') == 'download' and args.download:
+        if self.path.startswith('/download/') and args.download:
             with open(args.download, 'rb') as f:
                 self.answer(f.read(), 'application/octet-stream')
         else:
