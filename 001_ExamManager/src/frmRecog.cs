@@ -234,10 +234,11 @@ namespace ExamManager
                 try
                 {
                     // Each transferred page is saved as a JPEG under the shared 5-digit counter,
-                    // and the bitmap is disposed right away.
+                    // and the bitmap is disposed right away. The image codec takes the path as it
+                    // is, so it gets this system's separators.
                     using (Bitmap image = (Bitmap)e.Image)
                     {
-                        image.Save(CGlobal.TempPathScanned + (CGlobal.pageidx++).ToString("D5") + ".jpg");
+                        image.Save((CGlobal.TempPathScanned + (CGlobal.pageidx++).ToString("D5") + ".jpg").Replace('\\', Path.DirectorySeparatorChar));
                         nCurPageCount++;
                         SetProgress(0, "正在扫描中，已扫描" + nCurPageCount + "张答题卡");
                     }

@@ -111,10 +111,9 @@ namespace Saraff.Twain
             }
             foreach (string file in files)
             {
-                Image image = Image.FromStream(new MemoryStream(File.ReadAllBytes(file)));
+                // The receiver owns and disposes the image; it keeps the file's format.
                 if (EndXfer != null)
-                    EndXfer(this, new EndXferEventArgs(new Bitmap(image)));
-                image.Dispose();
+                    EndXfer(this, new EndXferEventArgs(Image.FromStream(new MemoryStream(File.ReadAllBytes(file)))));
             }
             if (AcquireCompleted != null)
                 AcquireCompleted(this, EventArgs.Empty);

@@ -21,7 +21,7 @@ namespace ExamManager.Tests
             return "new\n1\n" + Barcode + "#1,1,9,9#" + pupilno + "#" + page + "#s" + pupilno + "_" + page + ".jpg#2|0|1|p|" + answer + "|r|-1|7";
         }
 
-        private static void Prepare(Server server, bool testMode = false)
+        internal static void Prepare(Server server, bool testMode = false)
         {
             CGlobal.url = server.Url("upload");
             CGlobal.url_old = server.Url("upload_old");

@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ExamManager.Tests
+{
+    /// <summary>
+    /// Scanning through the scanner stand-in (sources are the folders under SCANNER_DIR).
+    /// </summary>
+    public class ScanTests
+    {
+        private static string NewSide(string pupilno, int page)
+        {
+            return "new\n1\n1*T100*N5*P9*1#1,1,9,9#" + pupilno + "#" + page + "#wholeMat_" + pupilno + "_" + page + "_0_a.jpg#2|0|1|p|A|r|-1|7";
+        }
+
+        private static void Click(Form form, string handler)
+        {
+            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+        }
+
+        private static string Scanner(int pages)
+        {
+            string root = Env.NewDir();
+            Directory.CreateDirectory(Path.Combine(root, "A_empty"));
+            string feeder = Directory.CreateDirectory(Path.Combine(root, "B_feeder")).FullName;
+            for (int i = 0; i < pages; i++)
+                Env.Page(feeder, i + ".jpg", NewSide(i % 2 == 0 ? "2024000" + i : "-", i % 2 + 1));
+            Environment.SetEnvironmentVariable("SCANNER_DIR", root);
+            CGlobal.bScanModePDF = 0;
+            return root;
+        }
+
+        private static Timer When(Func<bool> condition, Action action)
+        {
+            var timer = new Timer { Interval = 300 };
+            timer.Tick += (s, e) =>
+            {
+                if (!condition())
+                    return;
+                timer.Stop();
+                action();
+            };
+            timer.Start();
+            return timer;
+        }
+
+        [Fact]
+        public void ChosenSourceIsAcquiredPageByPageThenRecognizedAndUploaded()
+        {
+            using (var server = new Server())
+            {
+                RecogTests.Prepare(server);
+                Scanner(2);
+                int sources = 0;
+                string progress = null;
+
+                var seen = Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
+                {
+                    var list = RecogTests.Field<ListBox>(main, "lstSource");
+                    var ok = RecogTests.Field<Button>(main, "btnOK");
+                    sources = list.Items.Count;
+                    list.SelectedIndex = 1;
+                    Click(main, "btnOK_Click");
+                    When(() => ok.Enabled, () =>
+                    {
+                        progress = RecogTests.Field<Label>(main, "lblProgress").Text;
+                        Click(main, "btnOK_Click");
+                    });
+                });
+
+                Assert.Equal(2, sources);
+                Assert.Contains("2张", progress);
+                Assert.Equal(new[] { "frmUploadSuccess" }, seen.Select(f => f.GetType().Name));
+                Assert.Equal(2, server.Records().Count);
+            }
+        }
+
+        [Fact]
+        public void NoSourceDisablesTheButtonsAndAnEmptySourceEndsWithZeroPages()
+        {
+            Environment.SetEnvironmentVariable("SCANNER_DIR", null);
+            CGlobal.bScanModePDF = 0;
+            bool okEnabled = true;
+            Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
+            {
+                okEnabled = RecogTests.Field<Button>(main, "btnOK").Enabled;
+                Click(main, "btnClose_Click");
+            });
+            Assert.False(okEnabled);
+
+            Scanner(0);
+            string progress = null;
+            DialogResult result = DialogResult.None;
+            Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
+            {
+                var ok = RecogTests.Field<Button>(main, "btnOK");
+                RecogTests.Field<ListBox>(main, "lstSource").SelectedIndex = 0;
+                Click(main, "btnOK_Click");
+                When(() => ok.Enabled, () =>
+                {
+                    progress = RecogTests.Field<Label>(main, "lblProgress").Text;
+                    main.FormClosed += (s, e) => result = main.DialogResult;
+                    Click(main, "btnCancel_Click");
+                });
+            });
+            Assert.Contains("0张", progress);
+            Assert.Equal(DialogResult.Cancel, result);
+        }
+
+        [Fact]
+        public void CancelAfterScanningSavesTheWholePageImagesAsPdf()
+        {
+            using (var server = new Server())
+            {
+                RecogTests.Prepare(server);
+                Scanner(4);
+                string pdf = Path.Combine(Env.NewDir(), "scan.pdf");
+                int wholePages = 0;
+
+                var seen = Ui.Run(() => new frmRecog(), f =>
+                {
+                    string name = f.GetType().Name;
+                    if (name == "DialogForm")
+                    {
+                        // The save dialog, with the file name already filled in: press Save.
+                        wholePages = Directory.GetFiles(CGlobal.TempPathRects, "wholeMat_*").Length;
+                        f.AcceptButton.PerformClick();
+                        return null;
+                    }
+                    return name == "MessageBoxForm" && f.Controls.Cast<Control>().Any(c => c.Text == "Yes" || c.Text == "是") ? DialogResult.Yes : DialogResult.OK;
+                }, main =>
+                {
+                    var ok = RecogTests.Field<Button>(main, "btnOK");
+                    RecogTests.Field<SaveFileDialog>(main, "saveDialog").FileName = pdf;
+                    RecogTests.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
+                    Click(main, "btnOK_Click");
+                    When(() => ok.Enabled, () =>
+                    {
+                        Click(main, "btnOK_Click");
+                        // While the second pair still waits, the first pair's whole pages are there.
+                        When(() => Directory.GetFiles(CGlobal.TempPathRects, "wholeMat_*").Length >= 2, () => Click(main, "btnCancel_Click"));
+                    });
+                });
+
+                Assert.Contains("MessageBoxForm", seen.Select(f => f.GetType().Name));
+                Assert.True(wholePages >= 2, string.Join(",", seen.Select(f => f.GetType().FullName + ":" + f.Text)));
+                Assert.Contains("Pages:           " + wholePages, Env.Run("pdfinfo", "\"" + pdf + "\""));
+            }
+        }
+    }
+}
