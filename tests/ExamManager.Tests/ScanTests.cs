@@ -151,5 +151,43 @@ namespace ExamManager.Tests
                 Assert.Contains("Pages:           " + wholePages, Env.Run("pdfinfo", "\"" + pdf + "\""));
             }
         }
+    
+
+        [Fact]
+        public void ErrorsDialogOkScansAgainFromTheSameSource()
+        {
+            using (var server = new Server())
+            {
+                RecogTests.Prepare(server);
+                string feeder = Path.Combine(Scanner(0), "B_feeder");
+                Env.Page(feeder, "0.jpg", NewSide("20240001", 1));
+                Env.Page(feeder, "1.jpg", "new\n-1\nx#x#x#2#bad.jpg#6");
+                Form recog = null;
+
+                var seen = Ui.Run(() => recog = new frmRecog(), f =>
+                {
+                    if (!(f is frmShowErrors))
+                        return DialogResult.OK;
+                    // The user puts in the sheet again, rescanned, and scans again.
+                    File.Delete(Path.Combine(feeder, "0.jpg"));
+                    File.Delete(Path.Combine(feeder, "1.jpg"));
+                    Env.Page(feeder, "0.jpg", NewSide("20240002", 1));
+                    Env.Page(feeder, "1.jpg", NewSide("-", 2));
+                    var ok = RecogTests.Field<Button>(recog, "btnOK");
+                    When(() => ok.Enabled, () => Click(recog, "btnOK_Click"));
+                    return DialogResult.OK;
+                }, main =>
+                {
+                    var ok = RecogTests.Field<Button>(main, "btnOK");
+                    RecogTests.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
+                    Click(main, "btnOK_Click");
+                    When(() => ok.Enabled, () => Click(main, "btnOK_Click"));
+                });
+
+                Assert.Equal(new[] { "frmShowErrors", "frmUploadSuccess" }, seen.Select(f => f.GetType().Name));
+                // The first scan's good side and both sides of the second scan.
+                Assert.Equal(3, server.Records().Count);
+            }
+        }
     }
 }
