@@ -8,10 +8,8 @@ namespace ExamManager
 	/// Lists the pages that were not read (CGlobal.testAry) and the students the server refused
 	/// or did not answer for (CGlobal.pupilAry). OK chooses files or scans again, Cancel closes.
 	/// </summary>
-	public partial class frmShowErrors : Form
+	public partial class frmShowErrors : frmDialog
 	{
-		private Point ptTitleBar;
-
 		public frmShowErrors()
 		{
 			this.InitializeComponent();
@@ -54,25 +52,6 @@ namespace ExamManager
 			foreach (PUPIL pupil in CGlobal.pupilAry)
 			{
 				this.lstResults.Items.Add("学号 " + pupil.pupilno + " 第" + pupil.pagenum + "页 " + string.Join(",", pupil.fileNameAry) + "：" + DescribeResponse(pupil.nResponse) + info);
-			}
-		}
-
-		private void panelHeadBar_MouseDown(object sender, MouseEventArgs e)
-		{
-			if (e.Button == MouseButtons.Left)
-			{
-				this.ptTitleBar = e.Location;
-			}
-		}
-
-		private void panelHeadBar_MouseMove(object sender, MouseEventArgs e)
-		{
-			if (e.Button == MouseButtons.Left)
-			{
-				Point p = base.Location;
-				p.X += e.Location.X - this.ptTitleBar.X;
-				p.Y += e.Location.Y - this.ptTitleBar.Y;
-				base.Location = p;
 			}
 		}
 	}

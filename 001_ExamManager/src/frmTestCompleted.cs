@@ -7,10 +7,8 @@ namespace ExamManager
 	/// <summary>
 	/// Test mode's result: each page of CGlobal.testAry with what recognition gave.
 	/// </summary>
-	public partial class frmTestCompleted : Form
+	public partial class frmTestCompleted : frmDialog
 	{
-		private Point ptTitleBar;
-
 		public frmTestCompleted()
 		{
 			this.InitializeComponent();
@@ -21,25 +19,6 @@ namespace ExamManager
 			foreach (TEST test in CGlobal.testAry)
 			{
 				this.lstResults.Items.Add(test.imgpath + "：" + frmShowErrors_old.DescribeOldCode(test.testResult));
-			}
-		}
-
-		private void panelHeadBar_MouseDown(object sender, MouseEventArgs e)
-		{
-			if (e.Button == MouseButtons.Left)
-			{
-				this.ptTitleBar = e.Location;
-			}
-		}
-
-		private void panelHeadBar_MouseMove(object sender, MouseEventArgs e)
-		{
-			if (e.Button == MouseButtons.Left)
-			{
-				Point p = base.Location;
-				p.X += e.Location.X - this.ptTitleBar.X;
-				p.Y += e.Location.Y - this.ptTitleBar.Y;
-				base.Location = p;
 			}
 		}
 	}

@@ -12,10 +12,8 @@ namespace ExamManager
 	/// Downloads the new version into the temp folder, starts it and ends the program. A failed
 	/// download is reported and the form closes, so the program goes on.
 	/// </summary>
-	public partial class frmUpdate : Form
+	public partial class frmUpdate : frmDialog
 	{
-		private Point ptTitleBar;
-
 		private readonly string appURL;
 
 		private string fileName;
@@ -47,25 +45,6 @@ namespace ExamManager
 			this.prgDownload.Value = 100;
 			Process.Start(this.fileName);
 			Environment.Exit(0);
-		}
-
-		private void panelHeadBar_MouseDown(object sender, MouseEventArgs e)
-		{
-			if (e.Button == MouseButtons.Left)
-			{
-				this.ptTitleBar = e.Location;
-			}
-		}
-
-		private void panelHeadBar_MouseMove(object sender, MouseEventArgs e)
-		{
-			if (e.Button == MouseButtons.Left)
-			{
-				Point p = base.Location;
-				p.X += e.Location.X - this.ptTitleBar.X;
-				p.Y += e.Location.Y - this.ptTitleBar.Y;
-				base.Location = p;
-			}
 		}
 	}
 }

@@ -1,37 +1,13 @@
-using System.Drawing;
-using System.Windows.Forms;
-
 namespace ExamManager
 {
 	/// <summary>
 	/// Shown when the server gave no answer three times: OK retries the upload, Cancel gives up.
 	/// </summary>
-	public partial class frmUploadFail : Form
+	public partial class frmUploadFail : frmDialog
 	{
-		private Point ptTitleBar;
-
 		public frmUploadFail()
 		{
 			this.InitializeComponent();
-		}
-
-		private void panelHeadBar_MouseDown(object sender, MouseEventArgs e)
-		{
-			if (e.Button == MouseButtons.Left)
-			{
-				this.ptTitleBar = e.Location;
-			}
-		}
-
-		private void panelHeadBar_MouseMove(object sender, MouseEventArgs e)
-		{
-			if (e.Button == MouseButtons.Left)
-			{
-				Point p = base.Location;
-				p.X += e.Location.X - this.ptTitleBar.X;
-				p.Y += e.Location.Y - this.ptTitleBar.Y;
-				base.Location = p;
-			}
 		}
 	}
 
