@@ -1656,6 +1656,7 @@ namespace ExamManager
                 int pagecount = OpenPDF(CGlobal.PDFName);
                 if (pagecount == 0)
                 {
+                    bThreadStopped = true;
                     return;
                 }
                 for (int i = 0; i < pagecount; i++)
@@ -1684,6 +1685,7 @@ namespace ExamManager
                 int pagecount = CGlobal.ImageNames.Length;
                 if (pagecount == 0)
                 {
+                    bThreadStopped = true;
                     return;
                 }
                 for (int i = 0; i < pagecount; i++)

@@ -237,5 +237,22 @@ namespace ExamManager.Tests
                 Assert.Empty(server.Records());
             }
         }
+
+        [Fact]
+        public void AnUnreadablePdfStillLetsTheWindowBeClosed()
+        {
+            CGlobal.PDFName = Path.Combine(Env.NewDir(), "broken.pdf");
+            File.WriteAllText(CGlobal.PDFName, "no pdf");
+            CGlobal.bScanModePDF = 1;
+            DialogResult result = DialogResult.None;
+
+            Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
+            {
+                main.FormClosed += (s, e) => result = main.DialogResult;
+                main.GetType().GetMethod("btnCancel_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
+            }, 20000);
+
+            Assert.Equal(DialogResult.Cancel, result);
+        }
     }
 }
