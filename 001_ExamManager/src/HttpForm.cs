@@ -33,8 +33,7 @@ namespace ExamManager
         }
 
         /// <summary>
-        /// Posts the form. Returns null when no answer came (no server, an error status, or an
-        /// unreadable file).
+        /// Posts the form. Returns null when no answer came (no server or an error status).
         /// </summary>
         public HttpWebResponse Submit()
         {
@@ -48,6 +47,9 @@ namespace ExamManager
                 }
                 foreach (KeyValuePair<string, string> f in files)
                 {
+                    // A file that is gone is left out; the server then says which one it missed.
+                    if (!File.Exists(f.Value))
+                        continue;
                     byte[] data = File.ReadAllBytes(f.Value);
                     Write(body, "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"; filename=\"" + Path.GetFileName(f.Key) +
                         "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
@@ -59,6 +61,9 @@ namespace ExamManager
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "POST";
                 request.KeepAlive = false;
+                // The callers read the answer but never close it: a connection group of its own
+                // keeps an unclosed answer from holding up the next post.
+                request.ConnectionGroupName = boundary;
                 request.ContentType = "multipart/form-data; boundary=" + boundary;
                 request.ContentLength = body.Length;
                 using (Stream s = request.GetRequestStream())

@@ -1555,6 +1555,7 @@ namespace ExamManager
                         Twain.TwainStateChanged += new EventHandler<Twain32.TwainStateEventArgs>(
                                    _twain_TwainStateChanged);
                         Twain.EndXfer += new EventHandler<Twain32.EndXferEventArgs>(_twain_endxfor);
+
                         Twain.Acquire();
 
                     }

@@ -203,16 +203,20 @@ namespace ExamManager.Tests
                 Prepare(server);
                 CGlobal.url_old = "http://127.0.0.1:1/upload_old";
                 string dir = Env.NewDir();
-                Files(Env.Page(dir, "o1.jpg", OldFirst), Env.Page(dir, "o2.jpg", OldNext));
+                Files(Env.Page(dir, "o1.jpg", OldFirst), Env.Page(dir, "o2.jpg", OldNext), Env.Page(dir, "o3.jpg", null));
 
                 var seen = Ui.Run(() => new frmRecog(), f =>
                 {
                     CGlobal.url_old = server.Url("upload_old");
-                    return DialogResult.OK;
+                    return f is frmShowErrors ? DialogResult.Cancel : DialogResult.OK;
                 });
 
-                Assert.Equal(new[] { "frmUploadFail_old", "frmUploadSuccess_old" }, Names(seen));
-                Assert.EndsWith("upload_old", server.Records().Single().Value);
+                // The retry uploads the rest once; the blank page is listed afterwards.
+                Assert.Equal(new[] { "frmUploadFail_old", "frmShowErrors_old" }, Names(seen));
+                var records = server.Records();
+                Assert.Equal(2, records.Count);
+                Assert.All(records, r => Assert.EndsWith("upload_old", r.Value));
+                Assert.Equal(new[] { CGlobal.ERROR_SUCCESS, CGlobal.ERROR_BARCODE }, records.Select(r => (int)r.Key["errorcode"]).OrderBy(x => x));
             }
         }
 
