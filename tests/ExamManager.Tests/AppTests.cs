@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.CSharp;
@@ -72,11 +71,11 @@ namespace ExamManager.Tests
             Ui.Run(() => new frmStart(), f =>
             {
                 inTestMode = CGlobal.bTestMode;
-                f.GetType().GetMethod("btnCancel_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty });
+                Ui.Click(f, "btnCancel_Click");
                 return null;
             }, main =>
             {
-                main.GetType().GetMethod("btnStartTest_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
+                Ui.Click(main, "btnStartTest_Click");
                 main.Close();
             });
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -37,14 +36,6 @@ namespace ExamManager.Tests
         {
             CGlobal.bScanModePDF = 2;
             CGlobal.ImageNames = images;
-        }
-
-        internal static T Field<T>(object form, string name)
-        {
-            Type type = form.GetType();
-            while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null)
-                type = type.BaseType;
-            return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
         private static List<string> Names(IEnumerable<Form> forms)
@@ -137,7 +128,7 @@ namespace ExamManager.Tests
 
                 var seen = Ui.Run(() => new frmRecog(), f =>
                 {
-                    list = f is frmShowErrors ? Field<ListBox>(f, "lstResults") : null;
+                    list = f is frmShowErrors ? Ui.Field<ListBox>(f, "lstResults") : null;
                     return DialogResult.Cancel;
                 });
 
@@ -182,7 +173,7 @@ namespace ExamManager.Tests
 
                 var seen = Ui.Run(() => new frmRecog(), f =>
                 {
-                    list = Field<ListBox>(f, "lstResults");
+                    list = Ui.Field<ListBox>(f, "lstResults");
                     return DialogResult.Cancel;
                 });
 
@@ -234,7 +225,7 @@ namespace ExamManager.Tests
                 DialogResult result = DialogResult.None;
 
                 var seen = Ui.Run(() => new frmRecog(), f => DialogResult.OK,
-                    main => { Field<ImageButton>(main, "btnClose").PerformClick(); main.FormClosed += (s, e) => result = main.DialogResult; });
+                    main => { Ui.Field<ImageButton>(main, "btnClose").PerformClick(); main.FormClosed += (s, e) => result = main.DialogResult; });
 
                 Assert.Empty(seen);
                 Assert.Equal(DialogResult.Abort, result);
@@ -253,7 +244,7 @@ namespace ExamManager.Tests
             Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
             {
                 main.FormClosed += (s, e) => result = main.DialogResult;
-                main.GetType().GetMethod("btnCancel_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
+                Ui.Click(main, "btnCancel_Click");
             }, 20000);
 
             Assert.Equal(DialogResult.Cancel, result);

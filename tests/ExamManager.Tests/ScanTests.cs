@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -15,11 +14,6 @@ namespace ExamManager.Tests
         private static string NewSide(string pupilno, int page)
         {
             return "new\n1\n1*T100*N5*P9*1#1,1,9,9#" + pupilno + "#" + page + "#wholeMat_" + pupilno + "_" + page + "_0_a.jpg#2|0|1|p|A|r|-1|7";
-        }
-
-        private static void Click(Form form, string handler)
-        {
-            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
         }
 
         private static string Scanner(int pages)
@@ -60,15 +54,15 @@ namespace ExamManager.Tests
 
                 var seen = Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
                 {
-                    var list = RecogTests.Field<ListBox>(main, "lstSource");
-                    var ok = RecogTests.Field<Button>(main, "btnOK");
+                    var list = Ui.Field<ListBox>(main, "lstSource");
+                    var ok = Ui.Field<Button>(main, "btnOK");
                     sources = list.Items.Count;
                     list.SelectedIndex = 1;
-                    Click(main, "btnOK_Click");
+                    Ui.Click(main, "btnOK_Click");
                     When(() => ok.Enabled, () =>
                     {
-                        progress = RecogTests.Field<Label>(main, "lblProgress").Text;
-                        Click(main, "btnOK_Click");
+                        progress = Ui.Field<Label>(main, "lblProgress").Text;
+                        Ui.Click(main, "btnOK_Click");
                     });
                 });
 
@@ -87,8 +81,8 @@ namespace ExamManager.Tests
             bool okEnabled = true;
             Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
             {
-                okEnabled = RecogTests.Field<Button>(main, "btnOK").Enabled;
-                Click(main, "btnClose_Click");
+                okEnabled = Ui.Field<Button>(main, "btnOK").Enabled;
+                Ui.Click(main, "btnClose_Click");
             });
             Assert.False(okEnabled);
 
@@ -97,14 +91,14 @@ namespace ExamManager.Tests
             DialogResult result = DialogResult.None;
             Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
             {
-                var ok = RecogTests.Field<Button>(main, "btnOK");
-                RecogTests.Field<ListBox>(main, "lstSource").SelectedIndex = 0;
-                Click(main, "btnOK_Click");
+                var ok = Ui.Field<Button>(main, "btnOK");
+                Ui.Field<ListBox>(main, "lstSource").SelectedIndex = 0;
+                Ui.Click(main, "btnOK_Click");
                 When(() => ok.Enabled, () =>
                 {
-                    progress = RecogTests.Field<Label>(main, "lblProgress").Text;
+                    progress = Ui.Field<Label>(main, "lblProgress").Text;
                     main.FormClosed += (s, e) => result = main.DialogResult;
-                    Click(main, "btnCancel_Click");
+                    Ui.Click(main, "btnCancel_Click");
                 });
             });
             Assert.Contains("0张", progress);
@@ -134,15 +128,15 @@ namespace ExamManager.Tests
                     return name == "MessageBoxForm" && f.Controls.Cast<Control>().Any(c => c.Text == "Yes" || c.Text == "是") ? DialogResult.Yes : DialogResult.OK;
                 }, main =>
                 {
-                    var ok = RecogTests.Field<Button>(main, "btnOK");
-                    RecogTests.Field<SaveFileDialog>(main, "saveDialog").FileName = pdf;
-                    RecogTests.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
-                    Click(main, "btnOK_Click");
+                    var ok = Ui.Field<Button>(main, "btnOK");
+                    Ui.Field<SaveFileDialog>(main, "saveDialog").FileName = pdf;
+                    Ui.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
+                    Ui.Click(main, "btnOK_Click");
                     When(() => ok.Enabled, () =>
                     {
-                        Click(main, "btnOK_Click");
+                        Ui.Click(main, "btnOK_Click");
                         // While the second pair still waits, the first pair's whole pages are there.
-                        When(() => Directory.GetFiles(CGlobal.TempPathRects, "wholeMat_*").Length >= 2, () => Click(main, "btnCancel_Click"));
+                        When(() => Directory.GetFiles(CGlobal.TempPathRects, "wholeMat_*").Length >= 2, () => Ui.Click(main, "btnCancel_Click"));
                     });
                 });
 
@@ -173,15 +167,15 @@ namespace ExamManager.Tests
                     File.Delete(Path.Combine(feeder, "1.jpg"));
                     Env.Page(feeder, "0.jpg", NewSide("20240002", 1));
                     Env.Page(feeder, "1.jpg", NewSide("-", 2));
-                    var ok = RecogTests.Field<Button>(recog, "btnOK");
-                    When(() => ok.Enabled, () => Click(recog, "btnOK_Click"));
+                    var ok = Ui.Field<Button>(recog, "btnOK");
+                    When(() => ok.Enabled, () => Ui.Click(recog, "btnOK_Click"));
                     return DialogResult.OK;
                 }, main =>
                 {
-                    var ok = RecogTests.Field<Button>(main, "btnOK");
-                    RecogTests.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
-                    Click(main, "btnOK_Click");
-                    When(() => ok.Enabled, () => Click(main, "btnOK_Click"));
+                    var ok = Ui.Field<Button>(main, "btnOK");
+                    Ui.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
+                    Ui.Click(main, "btnOK_Click");
+                    When(() => ok.Enabled, () => Ui.Click(main, "btnOK_Click"));
                 });
 
                 Assert.Equal(new[] { "frmShowErrors", "frmUploadSuccess" }, seen.Select(f => f.GetType().Name));
