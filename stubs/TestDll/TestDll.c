@@ -80,7 +80,13 @@ static int run(char *const argv[], char *out, size_t cap)
             if (errno == EINTR) continue;
             break;
         }
-        if (out && n + 1 < cap) n += (size_t)r;
+        if (out && n + 1 < cap) {
+            /* NUL bytes (e.g. a UTF-16 title in pdfinfo's output) become spaces, so the whole
+               output stays searchable as one string. */
+            for (size_t i = n; i < n + (size_t)r; i++)
+                if (out[i] == 0) out[i] = ' ';
+            n += (size_t)r;
+        }
     }
     close(fd[0]);
     if (out) out[n] = 0;

@@ -218,7 +218,8 @@ namespace ExamManager.Tests
             {
                 Prepare(server);
                 string dir = Env.NewDir();
-                var pages = Enumerable.Range(1, 6).Select(i => Env.Page(dir, i + ".jpg", NewSide("2024000" + i, 1, "A"))).ToList();
+                // Long enough that the close comes while pages are still rendered.
+                var pages = Enumerable.Repeat(Env.Page(dir, "1.jpg", NewSide("20240001", 1, "A")), 60).ToList();
                 CGlobal.PDFName = Path.Combine(dir, "sheets.pdf");
                 GlobalFunction.ConvertJPG2PDF(pages, CGlobal.PDFName);
                 CGlobal.bScanModePDF = 1;
