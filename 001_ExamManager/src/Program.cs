@@ -74,7 +74,7 @@ namespace ExamManager
                 {
                     if (sLines.Length < 4)
                     {
-                        MessageBox.Show("配置文件出错，程序将退出" + sLines.ToString());
+                        MessageBox.Show("配置文件出错，程序将退出" + string.Join("\r\n", sLines));
                         Application.Exit();
                         return;
                     }
@@ -173,7 +173,7 @@ namespace ExamManager
             {
                 if (Directory.Exists("C:\\Windows\\twain_32\\escndv\\es00fc"))
                 {
-                    File.Copy("0000.ssf", "C:\\Windows\\twain_32\\escndv\\es00fc\\0000.ssf");
+                    File.Copy("0000.ssf", "C:\\Windows\\twain_32\\escndv\\es00fc\\0000.ssf", true);
                 }
             }
             catch (Exception)
@@ -183,13 +183,21 @@ namespace ExamManager
             try
             {
                 Application.EnableVisualStyles();
-                Application.SetCompatibleTextRenderingDefault(false);
+                // After the update window the default is already set, and setting it again throws.
+                try
+                {
+                    Application.SetCompatibleTextRenderingDefault(false);
+                }
+                catch (InvalidOperationException)
+                {
+                }
                 Application.Run(new frmStart());
                 log.Info("程序退出");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                log.Error("程序异常退出", ex);
+                MessageBox.Show(ex.ToString());
             }
         }
     }
