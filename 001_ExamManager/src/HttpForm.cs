@@ -61,9 +61,6 @@ namespace ExamManager
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "POST";
                 request.KeepAlive = false;
-                // The callers read the answer but never close it: a connection group of its own
-                // keeps an unclosed answer from holding up the next post.
-                request.ConnectionGroupName = boundary;
                 request.ContentType = "multipart/form-data; boundary=" + boundary;
                 request.ContentLength = body.Length;
                 using (Stream s = request.GetRequestStream())

@@ -1792,6 +1792,7 @@ namespace ExamManager
             Stream stream = response.GetResponseStream();
             StreamReader sr = new StreamReader(stream);
             string responseString = sr.ReadToEnd();
+            response.Close();
             // The reply is read with quotes removed and then split on '@'. Part 0 is the status:
             // "OK" becomes 0, "NO1".."NO7" become 1..7, and anything else becomes 400. Example:
             // "NO3@x@y" gives nResponse 3 and returnInfo ["x", "y"].
@@ -2762,6 +2763,7 @@ namespace ExamManager
             StreamReader sr = new StreamReader(stream);
 
             string responseString = sr.ReadToEnd();
+            response.Close();
             responseString = responseString.Replace("\"", "");
 
             string[] strResponse = responseString.Split('@');
