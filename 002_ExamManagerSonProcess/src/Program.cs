@@ -858,6 +858,7 @@ namespace ExamManagerSonProcess
             System.IO.Stream streamTest = responseTest.GetResponseStream();
             System.IO.StreamReader streamreaderTest = new System.IO.StreamReader(streamTest);
             string responseStringTest = streamreaderTest.ReadToEnd();
+            responseTest.Close();
             
             // Quotes are stripped so a JSON-quoted reply such as "OK@x" still matches. The reply
             // is code@info@info...
