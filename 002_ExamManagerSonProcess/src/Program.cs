@@ -734,7 +734,8 @@ namespace ExamManagerSonProcess
                 // whose upload did not return OK.
                 if (UploadPupil(CGlobal.pupilAry[i], (i == pos)))
                 {
-                    if (CGlobal.pupilAry[i].errorcode == CGlobal.ERROR_SUCCESS)
+                    // Removing a pupil at or before pos moves pos's pupil down one slot.
+                    if (i <= pos)
                         pos--;
 
                     CGlobal.pupilAry.RemoveAt(i);
