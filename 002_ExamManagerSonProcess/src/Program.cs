@@ -128,9 +128,10 @@ namespace ExamManagerSonProcess
                 {
                     if (strIni.Length < 4)
                     {
-                        String strResponse = GetCurrentTime() + "配置文件出错：\r\n" + strIni.ToString() + "\r\n\r\n";
+                        String strResponse = GetCurrentTime() + "配置文件出错：\r\n" + string.Join("\r\n", strIni) + "\r\n\r\n";
                         byte[] buffer2 = System.Text.Encoding.UTF8.GetBytes(strResponse);
                         g_fileLog.Write(buffer2, 0, buffer2.Length);
+                        g_fileLog.Close();
                         return;
                     }
                     CGlobal.url = strIni[0];
@@ -144,6 +145,7 @@ namespace ExamManagerSonProcess
                 String strResponse = GetCurrentTime() + "配置文件出错：\r\n" + e.ToString() + "\r\n\r\n";
                 byte[] buffer2 = System.Text.Encoding.UTF8.GetBytes(strResponse);
                 g_fileLog.Write(buffer2, 0, buffer2.Length);
+                g_fileLog.Close();
                 return;
             }
 
@@ -785,6 +787,7 @@ namespace ExamManagerSonProcess
                 byte[] buffer2 = System.Text.Encoding.UTF8.GetBytes(strResponse);
                 g_fileLog.Write(buffer2, 0, buffer2.Length);
             }
+            g_fileLog.Close();
         }
 
         static void OnRecogUploadFinished()
