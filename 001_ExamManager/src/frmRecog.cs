@@ -64,8 +64,9 @@ namespace ExamManager
 
         /// <summary>
         /// Builds a PDF from the whole-page images in the rects folder. Only names with five '_'
-        /// parts whose first part is "wholeMat" are used, sorted by file name. If no image matches
-        /// it returns without a message.
+        /// parts whose first part is "wholeMat" are used, sorted by file name. Before recognition
+        /// there are none, and the scanned pages are used. If there is no image either it returns
+        /// without a message.
         /// </summary>
         private void SaveScannedImages2PDF()
         {
@@ -85,6 +86,8 @@ namespace ExamManager
                     if (tokens.Count != 5 || tokens[0] != "wholeMat")
                         filenames.RemoveAt(i);
                 }
+                if (filenames.Count == 0)
+                    filenames = Directory.GetFiles(CGlobal.TempPathScanned).ToList();
 
                 filenames.Sort((string x, string y) => 
                     {

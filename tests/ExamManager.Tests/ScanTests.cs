@@ -28,7 +28,7 @@ namespace ExamManager.Tests
             return root;
         }
 
-        private static Timer When(Func<bool> condition, Action action)
+        internal static Timer When(Func<bool> condition, Action action)
         {
             var timer = new Timer { Interval = 300 };
             timer.Tick += (s, e) =>
@@ -105,6 +105,22 @@ namespace ExamManager.Tests
             Assert.Equal(DialogResult.Cancel, result);
         }
 
+        /// <summary>
+        /// Answers "save the scanned pages?" with Yes and the save dialog (its file name already
+        /// filled in) with Save; saving is called back first.
+        /// </summary>
+        private static DialogResult? SaveAnswer(Form f, Action saving)
+        {
+            string name = f.GetType().Name;
+            if (name == "DialogForm")
+            {
+                saving();
+                f.AcceptButton.PerformClick();
+                return null;
+            }
+            return name == "MessageBoxForm" && f.Controls.Cast<Control>().Any(c => c.Text == "Yes" || c.Text == "是") ? DialogResult.Yes : DialogResult.OK;
+        }
+
         [Fact]
         public void CancelAfterScanningSavesTheWholePageImagesAsPdf()
         {
@@ -115,18 +131,7 @@ namespace ExamManager.Tests
                 string pdf = Path.Combine(Env.NewDir(), "scan.pdf");
                 int wholePages = 0;
 
-                var seen = Ui.Run(() => new frmRecog(), f =>
-                {
-                    string name = f.GetType().Name;
-                    if (name == "DialogForm")
-                    {
-                        // The save dialog, with the file name already filled in: press Save.
-                        wholePages = Directory.GetFiles(CGlobal.TempPathRects, "wholeMat_*").Length;
-                        f.AcceptButton.PerformClick();
-                        return null;
-                    }
-                    return name == "MessageBoxForm" && f.Controls.Cast<Control>().Any(c => c.Text == "Yes" || c.Text == "是") ? DialogResult.Yes : DialogResult.OK;
-                }, main =>
+                var seen = Ui.Run(() => new frmRecog(), f => SaveAnswer(f, () => wholePages = Directory.GetFiles(CGlobal.TempPathRects, "wholeMat_*").Length), main =>
                 {
                     var ok = Ui.Field<Button>(main, "btnOK");
                     Ui.Field<SaveFileDialog>(main, "saveDialog").FileName = pdf;
@@ -144,6 +149,24 @@ namespace ExamManager.Tests
                 Assert.True(wholePages >= 2, string.Join(",", seen.Select(f => f.GetType().FullName + ":" + f.Text)));
                 Assert.Contains("Pages:           " + wholePages, Env.Run("pdfinfo", "\"" + pdf + "\""));
             }
+        }
+
+        [Fact]
+        public void CancelBeforeRecognitionSavesTheScannedPagesAsPdf()
+        {
+            Scanner(3);
+            string pdf = Path.Combine(Env.NewDir(), "scan.pdf");
+
+            Ui.Run(() => new frmRecog(), f => SaveAnswer(f, () => { }), main =>
+            {
+                var ok = Ui.Field<Button>(main, "btnOK");
+                Ui.Field<SaveFileDialog>(main, "saveDialog").FileName = pdf;
+                Ui.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
+                Ui.Click(main, "btnOK_Click");
+                When(() => ok.Enabled, () => Ui.Click(main, "btnCancel_Click"));
+            });
+
+            Assert.Contains("Pages:           3", Env.Run("pdfinfo", "\"" + pdf + "\""));
         }
     
 
