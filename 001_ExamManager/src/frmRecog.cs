@@ -792,17 +792,18 @@ namespace ExamManager
                 System.Threading.Thread.Sleep(1000);
             } while (process1.HasExited == false);
 
-            string strOutput1 = reader1.ReadLine().Trim();
+            // A helper that crashed writes no line; its pages then add no record.
+            string strOutput1 = (reader1.ReadLine() ?? "").Trim();
             logger.Info(str + "\r\n返回：" + strOutput1);
             // The first character of the output is the outcome: '0' means success, '1' means bad
             // start parameters. Anything else is a '#'-separated list of '|' records. Type "2" is
             // an unreadable page (page number, result code, image path). Type "3" is a student
             // record (student number, page number, response code, file name).
-            if (strOutput1[0] == '0')
+            if (strOutput1.StartsWith("0"))
             {
                 logger.Info(str + "成功");
             }
-            else if (strOutput1[0] == '1')
+            else if (strOutput1.StartsWith("1"))
             {
                 logger.Info(str + "启动参数错误");
             }
@@ -819,7 +820,9 @@ namespace ExamManager
                         test.testResult = int.Parse(sub_tokens[2]);
                         test.imgpath = sub_tokens[3];
 
-                        CGlobal.testAry.Add(test);
+                        // Jobs finish on their own threads, so the shared lists are locked.
+                        lock (CGlobal.testAry)
+                            CGlobal.testAry.Add(test);
                     }
                     else if (sub_tokens[0] == "3")
                     {
@@ -829,22 +832,28 @@ namespace ExamManager
                         pupil.nResponse = int.Parse(sub_tokens[3]);
                         pupil.fileNameAry.Add(sub_tokens[4]);
 
-                        CGlobal.pupilAry.Add(pupil);
+                        lock (CGlobal.pupilAry)
+                            CGlobal.pupilAry.Add(pupil);
 
                     }
                 }
             }
 
             // Each job counts as two pages, including a final single-page job. The test uses >= so
-            // an odd total still reaches the finish call.
-            g_nProcessedImageCount += 2;
+            // an odd total still reaches the finish call. The count is added atomically, so only the
+            // last job to finish sees the total.
+            int nProcessed = Interlocked.Add(ref g_nProcessedImageCount, 2);
             // Example: 10 files, the third job to finish brings the count to 6, so the bar shows
             // 60%.
-            int nPos = (g_nProcessedImageCount * 100 / g_nTotalImageCount);
+            int nPos = (nProcessed * 100 / g_nTotalImageCount);
             this.Invoke(new MethodInvoker(() => { SetProgress(nPos, "已完成 " + nPos.ToString() + "%"); }));
         
-            if (g_nProcessedImageCount >= g_nTotalImageCount)
+            if (nProcessed >= g_nTotalImageCount)
             {
+                // Recognition is over. After a cancel or close the timer closes the form instead.
+                bThreadStopped = true;
+                if (bStopThread)
+                    return;
                 this.Invoke(new MethodInvoker(() => { OnRecogUploadFinished(); }));
             }
 
@@ -1660,6 +1669,7 @@ namespace ExamManager
                 int pagecount = OpenPDF(CGlobal.PDFName);
                 if (pagecount == 0)
                 {
+                    System.Windows.Forms.MessageBox.Show("Error occured while reading PDF");
                     bThreadStopped = true;
                     return;
                 }

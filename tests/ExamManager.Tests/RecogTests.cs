@@ -1,8 +1,10 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace ExamManager.Tests
@@ -235,19 +237,61 @@ namespace ExamManager.Tests
         }
 
         [Fact]
-        public void AnUnreadablePdfStillLetsTheWindowBeClosed()
+        public void ClosingWhileTheHelpersRecognizeWaitsForThemAndClosesWithoutAResult()
+        {
+            using (var server = new Server())
+            {
+                Prepare(server);
+                string dir = Env.NewDir();
+                Files(Env.Page(dir, "a.jpg", NewSide("20240001", 1, "A")), Env.Page(dir, "b.jpg", NewSide("-", 2, "B")));
+                DialogResult result = DialogResult.None;
+
+                var seen = Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
+                {
+                    main.FormClosed += (s, e) => result = main.DialogResult;
+                    var progress = Ui.Field<Label>(main, "lblProgress");
+                    // The first pair waits about five seconds before its helper starts.
+                    ScanTests.When(() => progress.Text == "开始识别", () => Ui.Field<ImageButton>(main, "btnClose").PerformClick());
+                });
+
+                Assert.Empty(seen);
+                Assert.Equal(DialogResult.Abort, result);
+            }
+        }
+
+        [Fact]
+        public void AHelperThatEndsWithoutAReportStillReachesTheResult()
+        {
+            using (var server = new Server())
+            {
+                Prepare(server);
+                // In place of the helper, a program that ends as a crash does: no line written.
+                var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(Environment.CurrentDirectory, "ExamManagerSonProcess.exe") };
+                Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(parameters, "class P { static int Main() { return 1; } }").Errors.HasErrors);
+                string dir = Env.NewDir();
+                Files(Env.Page(dir, "a.jpg", NewSide("20240001", 1, "A")), Env.Page(dir, "b.jpg", NewSide("-", 2, "B")));
+
+                var seen = Ui.Run(() => new frmRecog(), f => DialogResult.OK);
+
+                Assert.Single(seen);
+            }
+        }
+
+        [Fact]
+        public void AnUnreadablePdfIsReportedAndStillLetsTheWindowBeClosed()
         {
             CGlobal.PDFName = Path.Combine(Env.NewDir(), "broken.pdf");
             File.WriteAllText(CGlobal.PDFName, "no pdf");
             CGlobal.bScanModePDF = 1;
             DialogResult result = DialogResult.None;
 
-            Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
+            var seen = Ui.Run(() => new frmRecog(), f => DialogResult.OK, main =>
             {
                 main.FormClosed += (s, e) => result = main.DialogResult;
                 Ui.Click(main, "btnCancel_Click");
             }, 20000);
 
+            Assert.Equal(new[] { "MessageBoxForm" }, Names(seen));
             Assert.Equal(DialogResult.Cancel, result);
         }
     }
