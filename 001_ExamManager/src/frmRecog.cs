@@ -1184,7 +1184,9 @@ namespace ExamManager
                     btnOK.Enabled = false;
                     btnOK.BackColor = Color.FromArgb(160, 160, 160);
                     btnOK.ForeColor = Color.FromArgb(117, 117, 117);
-                    Twain.Dispose();
+                    // A scan cancelled in the scanner's window has already disposed it.
+                    if (this.Twain != null)
+                        Twain.Dispose();
 
                     CGlobal.TempPath = Path.GetTempPath() + "datika";
                     if (Directory.Exists(CGlobal.TempPath))
@@ -1455,7 +1457,9 @@ namespace ExamManager
                     btnOK.Enabled = false;
                     btnOK.BackColor = Color.FromArgb(160, 160, 160);
                     btnOK.ForeColor = Color.FromArgb(117, 117, 117);
-                    Twain.Dispose();
+                    // A scan cancelled in the scanner's window has already disposed it.
+                    if (this.Twain != null)
+                        Twain.Dispose();
 
                     CGlobal.TempPath = Path.GetTempPath() + "datika";
                     if (Directory.Exists(CGlobal.TempPath))
