@@ -62,7 +62,8 @@ namespace ExamManager
 					Array.Sort<string>(CGlobal.ImageNames);
 				}
 				base.Hide();
-				new frmRecog().ShowDialog();
+				using (frmRecog frm = new frmRecog())
+					frm.ShowDialog();
 				base.Show();
 			}
 		}
@@ -71,7 +72,8 @@ namespace ExamManager
 		{
 			CGlobal.bScanModePDF = 0;
 			base.Hide();
-			new frmRecog().ShowDialog();
+			using (frmRecog frm = new frmRecog())
+				frm.ShowDialog();
 			base.Show();
 			base.BringToFront();
 		}

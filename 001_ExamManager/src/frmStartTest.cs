@@ -65,7 +65,8 @@ namespace ExamManager
 					Array.Sort<string>(CGlobal.ImageNames);
 				}
 				base.Hide();
-				new frmRecog().ShowDialog();
+				using (frmRecog frm = new frmRecog())
+					frm.ShowDialog();
 				try
 				{
 					base.Show();
@@ -81,7 +82,8 @@ namespace ExamManager
 		{
 			CGlobal.bScanModePDF = 0;
 			base.Hide();
-			new frmRecog().ShowDialog();
+			using (frmRecog frm = new frmRecog())
+				frm.ShowDialog();
 			try
 			{
 				base.Show();
