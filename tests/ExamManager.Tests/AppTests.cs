@@ -1,11 +1,9 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.CSharp;
 using Xunit;
 
 namespace ExamManager.Tests
@@ -48,12 +46,10 @@ namespace ExamManager.Tests
         {
             string name = "setup_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string dir = Env.NewDir(), marker = Path.Combine(dir, "started.txt");
-            var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(dir, name + ".exe") };
-            var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
-                "class P { static void Main() { System.IO.File.WriteAllText(@\"" + marker + "\", \"started\"); } }");
-            Assert.False(compiled.Errors.HasErrors);
+            string setup = Path.Combine(dir, name + ".exe");
+            Env.Compile(setup, "class P { static void Main() { System.IO.File.WriteAllText(@\"" + marker + "\", \"started\"); } }");
 
-            using (var server = new Server("--latest 2.0.0 --strategy 2 --download \"" + parameters.OutputAssembly + "\""))
+            using (var server = new Server("--latest 2.0.0 --strategy 2 --download \"" + setup + "\""))
             using (Process app = Start(Env.RunDir(server.Port, version: "1.0.0")))
             {
                 Assert.True(app.WaitForExit(60000));

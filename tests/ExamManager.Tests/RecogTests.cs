@@ -1,10 +1,8 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.CSharp;
 using Xunit;
 
 namespace ExamManager.Tests
@@ -251,7 +249,7 @@ namespace ExamManager.Tests
                     main.FormClosed += (s, e) => result = main.DialogResult;
                     var progress = Ui.Field<Label>(main, "lblProgress");
                     // The first pair waits about five seconds before its helper starts.
-                    ScanTests.When(() => progress.Text == "开始识别", () => Ui.Field<ImageButton>(main, "btnClose").PerformClick());
+                    Ui.When(() => progress.Text == "开始识别", () => Ui.Field<ImageButton>(main, "btnClose").PerformClick());
                 });
 
                 Assert.Empty(seen);
@@ -266,8 +264,7 @@ namespace ExamManager.Tests
             {
                 Prepare(server);
                 // In place of the helper, a program that ends as a crash does: no line written.
-                var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(Environment.CurrentDirectory, "ExamManagerSonProcess.exe") };
-                Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(parameters, "class P { static int Main() { return 1; } }").Errors.HasErrors);
+                Env.Compile(Path.Combine(Environment.CurrentDirectory, "ExamManagerSonProcess.exe"), "class P { static int Main() { return 1; } }");
                 string dir = Env.NewDir();
                 Files(Env.Page(dir, "a.jpg", NewSide("20240001", 1, "A")), Env.Page(dir, "b.jpg", NewSide("-", 2, "B")));
 

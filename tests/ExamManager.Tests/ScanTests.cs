@@ -28,20 +28,6 @@ namespace ExamManager.Tests
             return root;
         }
 
-        internal static Timer When(Func<bool> condition, Action action)
-        {
-            var timer = new Timer { Interval = 300 };
-            timer.Tick += (s, e) =>
-            {
-                if (!condition())
-                    return;
-                timer.Stop();
-                action();
-            };
-            timer.Start();
-            return timer;
-        }
-
         [Fact]
         public void ChosenSourceIsAcquiredPageByPageThenRecognizedAndUploaded()
         {
@@ -59,7 +45,7 @@ namespace ExamManager.Tests
                     sources = list.Items.Count;
                     list.SelectedIndex = 1;
                     Ui.Click(main, "btnOK_Click");
-                    When(() => ok.Enabled, () =>
+                    Ui.When(() => ok.Enabled, () =>
                     {
                         progress = Ui.Field<Label>(main, "lblProgress").Text;
                         Ui.Click(main, "btnOK_Click");
@@ -94,7 +80,7 @@ namespace ExamManager.Tests
                 var ok = Ui.Field<Button>(main, "btnOK");
                 Ui.Field<ListBox>(main, "lstSource").SelectedIndex = 0;
                 Ui.Click(main, "btnOK_Click");
-                When(() => ok.Enabled, () =>
+                Ui.When(() => ok.Enabled, () =>
                 {
                     progress = Ui.Field<Label>(main, "lblProgress").Text;
                     main.FormClosed += (s, e) => result = main.DialogResult;
@@ -137,11 +123,11 @@ namespace ExamManager.Tests
                     Ui.Field<SaveFileDialog>(main, "saveDialog").FileName = pdf;
                     Ui.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
                     Ui.Click(main, "btnOK_Click");
-                    When(() => ok.Enabled, () =>
+                    Ui.When(() => ok.Enabled, () =>
                     {
                         Ui.Click(main, "btnOK_Click");
                         // While the second pair still waits, the first pair's whole pages are there.
-                        When(() => Directory.GetFiles(CGlobal.TempPathRects, "wholeMat_*").Length >= 2, () => Ui.Click(main, "btnCancel_Click"));
+                        Ui.When(() => Directory.GetFiles(CGlobal.TempPathRects, "wholeMat_*").Length >= 2, () => Ui.Click(main, "btnCancel_Click"));
                     });
                 });
 
@@ -163,7 +149,7 @@ namespace ExamManager.Tests
                 Ui.Field<SaveFileDialog>(main, "saveDialog").FileName = pdf;
                 Ui.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
                 Ui.Click(main, "btnOK_Click");
-                When(() => ok.Enabled, () => Ui.Click(main, "btnCancel_Click"));
+                Ui.When(() => ok.Enabled, () => Ui.Click(main, "btnCancel_Click"));
             });
 
             Assert.Contains("Pages:           3", Env.Run("pdfinfo", "\"" + pdf + "\""));
@@ -191,14 +177,14 @@ namespace ExamManager.Tests
                     Env.Page(feeder, "0.jpg", NewSide("20240002", 1));
                     Env.Page(feeder, "1.jpg", NewSide("-", 2));
                     var ok = Ui.Field<Button>(recog, "btnOK");
-                    When(() => ok.Enabled, () => Ui.Click(recog, "btnOK_Click"));
+                    Ui.When(() => ok.Enabled, () => Ui.Click(recog, "btnOK_Click"));
                     return DialogResult.OK;
                 }, main =>
                 {
                     var ok = Ui.Field<Button>(main, "btnOK");
                     Ui.Field<ListBox>(main, "lstSource").SelectedIndex = 1;
                     Ui.Click(main, "btnOK_Click");
-                    When(() => ok.Enabled, () => Ui.Click(main, "btnOK_Click"));
+                    Ui.When(() => ok.Enabled, () => Ui.Click(main, "btnOK_Click"));
                 });
 
                 Assert.Equal(new[] { "frmShowErrors", "frmUploadSuccess" }, seen.Select(f => f.GetType().Name));
