@@ -51,7 +51,7 @@ namespace ExamManager
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             } 

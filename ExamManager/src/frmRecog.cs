@@ -81,8 +81,7 @@ namespace ExamManager
                 for (int i = (filenames.Count - 1); i >= 0 ; i--)
                 {
                     string fileName = Path.GetFileName(filenames[i]);
-                    string[] tokens2 = fileName.Split('_');
-                    List<string> tokens = tokens2.ToList();
+                    List<string> tokens = fileName.Split('_').ToList();
                     if (tokens.Count != 5 || tokens[0] != "wholeMat")
                         filenames.RemoveAt(i);
                 }
@@ -809,10 +808,10 @@ namespace ExamManager
             }
             else
             {
-                string[] splittokens = strOutput1.ToString().Split('#');
+                string[] splittokens = strOutput1.Split('#');
                 foreach (string token in splittokens)
                 {
-                    string[] sub_tokens = token.ToString().Split('|');
+                    string[] sub_tokens = token.Split('|');
                     if (sub_tokens[0] == "2")
                     {
                         TEST test = new TEST();
@@ -891,7 +890,6 @@ namespace ExamManager
             g_nTotalImageCount = files.Count();
             g_nProcessedImageCount = 0;
 
-            StringBuilder str = new StringBuilder(50000);
             this.Invoke(new MethodInvoker(() => { SetProgress(0, "开始识别"); }));
             for (int k = 0; k < total; k++)
             {
@@ -985,8 +983,6 @@ namespace ExamManager
                     // successcount is post-incremented, so with 4 records successive uploads show
                     // 0, 25, 50 and 75 percent.
                     currentprocess = (successcount++) * 100 / totalcount;
-
-                    PUPIL pupil = CGlobal.pupilAry[i];
 
                     // When an uploaded success record is removed, the last success record moves
                     // down one slot, and lastsuccess follows it.
@@ -1681,7 +1677,7 @@ namespace ExamManager
                 {
                     // Each PDF page is rendered at 200 dpi. SavePDFPage returning 0 stops the
                     // whole read.
-                    if (SavePDFPage(Convert.ToInt32(i), 200, CGlobal.TempPathScanned + (CGlobal.pageidx++).ToString("D5") + ".jpg") == 0)
+                    if (SavePDFPage(i, 200, CGlobal.TempPathScanned + (CGlobal.pageidx++).ToString("D5") + ".jpg") == 0)
                     {
                         System.Windows.Forms.MessageBox.Show("Error occured while reading PDF");
                         bThreadStopped = true;
@@ -1892,7 +1888,7 @@ namespace ExamManager
                 string[] files = Directory.GetFiles(CGlobal.TempPathScanned);
                 foreach (string file in files)
                 {
-                    if (File.Exists(file) && File.Exists(file))
+                    if (File.Exists(file))
                     {
                         try
                         {
@@ -2381,7 +2377,6 @@ namespace ExamManager
                             curPupil.fileNameTifAry.Add(str1 + "_" + tokens[3]);
                             int skip = 0;
                             int i = 4;
-                            skip = 0;
                             for (; skip < nzhu; skip++)
                             {
                                 string zhukatype = tokens[i++];
@@ -2564,8 +2559,6 @@ namespace ExamManager
                 curPupil = null;
             }
 
-            int count = CGlobal.pupilAry.Count;
-            
             currentprocess = 0;
             Thread_Upload_old();
         }
@@ -2648,7 +2641,6 @@ namespace ExamManager
                     }
                     foreach (string filenameTif in pupil.fileNameTifAry)
                     {
-                        string name = Path.GetFileName(filenameTif);
                         if (File.Exists(CGlobal.TempPathRects + filenameTif))
                         {
                             try

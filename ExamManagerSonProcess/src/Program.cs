@@ -46,9 +46,7 @@ namespace ExamManagerSonProcess
             sb.AppendFormat("{0}-{1}-{2} {3}:{4}:{5}      ", ctTime.Year, ctTime.Month, ctTime.Day,
                 ctTime.Hour, ctTime.Minute, ctTime.Second);
 
-            String str = sb.ToString();
-
-            return str;
+            return sb.ToString();
         }
         
 
@@ -648,7 +646,6 @@ namespace ExamManagerSonProcess
                 int len = 0;
                 // Capacity is the space the engine is given for its result text.
                 StringBuilder stBuff = new StringBuilder(50000);
-                stBuff.Clear();
 
                 string strBeginRecog = GetCurrentTime() + "开始识别：" + szFileName + "\r\n";
                 byte[] buffer = System.Text.Encoding.UTF8.GetBytes(strBeginRecog);
@@ -670,7 +667,7 @@ namespace ExamManagerSonProcess
                 // Index 0 of each result list is the return code as text, followed by the engine
                 // tokens.
                 listResult.Add(result.ToString());
-                String[] strss = (stBuff.ToString()).Split('#');
+                String[] strss = stBuff.ToString().Split('#');
                 listResult.AddRange(strss);
 
                 CGlobal.listListResult.Add(listResult);
