@@ -43,7 +43,7 @@ namespace ExamManager
         /// _twain_TwainStateChanged run once per enabled-to-disabled transition.
         /// </summary>
         bool _isEnable = true;
-        int currentprocess = 50;
+        int currentProgress = 50;
 
         public frmRecog()
         {
@@ -55,7 +55,7 @@ namespace ExamManager
 
             nCurPageCount = 0;
             CGlobal.nNormalPageNum = 0;
-            currentprocess = 50;
+            currentProgress = 50;
 
             bforceupload = false;
             CGlobal.bAllFailed = false;
@@ -230,7 +230,7 @@ namespace ExamManager
         {
         }
 
-        private void _twain_endxfor(object sender, Saraff.Twain.Twain32.EndXferEventArgs e)
+        private void _twain_EndXfer(object sender, Saraff.Twain.Twain32.EndXferEventArgs e)
         {
             {
                 try
@@ -743,19 +743,19 @@ namespace ExamManager
             // The last record runs from the last split to the end (header + 10..13 in the
             // example). splitList[splitList.Count - 1] relies on splitList having at least one
             // entry.
-            List<string> newTokens2 = new List<string>();
-            newTokens2.Add(tokens[0]);
-            newTokens2.Add(tokens[1]);
-            newTokens2.Add(tokens[2]);
-            newTokens2.Add(tokens[3]);
-            newTokens2.Add(tokens[4]);
+            List<string> lastTokens = new List<string>();
+            lastTokens.Add(tokens[0]);
+            lastTokens.Add(tokens[1]);
+            lastTokens.Add(tokens[2]);
+            lastTokens.Add(tokens[3]);
+            lastTokens.Add(tokens[4]);
             int lastone = splitList[splitList.Count - 1];
             for (int j = lastone; j < tokens.Count; j++)
             {
-                newTokens2.Add(tokens[j]);
+                lastTokens.Add(tokens[j]);
             }
 
-            ProcessDaTiKaMode3Son(newTokens2);
+            ProcessDaTiKaMode3Son(lastTokens);
             
         }
 
@@ -778,37 +778,37 @@ namespace ExamManager
         {
             string str = objThreadParam.ToString();
 
-            ProcessStartInfo info1 = new ProcessStartInfo("ExamManagerSonProcess.exe", str);
-            info1.RedirectStandardOutput = true;
-            info1.WindowStyle = ProcessWindowStyle.Hidden;
-            info1.UseShellExecute = false;
+            ProcessStartInfo info = new ProcessStartInfo("ExamManagerSonProcess.exe", str);
+            info.RedirectStandardOutput = true;
+            info.WindowStyle = ProcessWindowStyle.Hidden;
+            info.UseShellExecute = false;
 
 
-            System.Diagnostics.Process process1 = System.Diagnostics.Process.Start(info1);
-            StreamReader reader1 = process1.StandardOutput;
+            System.Diagnostics.Process process = System.Diagnostics.Process.Start(info);
+            StreamReader reader = process.StandardOutput;
             do
             {
                 System.Threading.Thread.Sleep(1000);
-            } while (process1.HasExited == false);
+            } while (process.HasExited == false);
 
             // A helper that crashed writes no line; its pages then add no record.
-            string strOutput1 = (reader1.ReadLine() ?? "").Trim();
-            logger.Info(str + "\r\n返回：" + strOutput1);
+            string strOutput = (reader.ReadLine() ?? "").Trim();
+            logger.Info(str + "\r\n返回：" + strOutput);
             // The first character of the output is the outcome: '0' means success, '1' means bad
             // start parameters. Anything else is a '#'-separated list of '|' records. Type "2" is
             // an unreadable page (page number, result code, image path). Type "3" is a student
             // record (student number, page number, response code, file name).
-            if (strOutput1.StartsWith("0"))
+            if (strOutput.StartsWith("0"))
             {
                 logger.Info(str + "成功");
             }
-            else if (strOutput1.StartsWith("1"))
+            else if (strOutput.StartsWith("1"))
             {
                 logger.Info(str + "启动参数错误");
             }
             else
             {
-                string[] splittokens = strOutput1.Split('#');
+                string[] splittokens = strOutput.Split('#');
                 foreach (string token in splittokens)
                 {
                     string[] sub_tokens = token.Split('|');
@@ -982,7 +982,7 @@ namespace ExamManager
                     failcount = 0;
                     // successcount is post-incremented, so with 4 records successive uploads show
                     // 0, 25, 50 and 75 percent.
-                    currentprocess = (successcount++) * 100 / totalcount;
+                    currentProgress = (successcount++) * 100 / totalcount;
 
                     // When an uploaded success record is removed, the last success record moves
                     // down one slot, and lastsuccess follows it.
@@ -990,7 +990,7 @@ namespace ExamManager
                         lastsuccess--;
 
                     CGlobal.pupilAry.RemoveAt(i);
-                    this.Invoke(new MethodInvoker(() => { SetProgress(currentprocess, "上传中 " + currentprocess + "%"); }));
+                    this.Invoke(new MethodInvoker(() => { SetProgress(currentProgress, "上传中 " + currentProgress + "%"); }));
 
                     i--;
                     total--;
@@ -1024,8 +1024,8 @@ namespace ExamManager
                     {
                         // A server rejection moves the bar a share of the remaining gap. Example:
                         // at 40 with total 5 and i 2, it becomes 40 + 60 / 3 = 60.
-                        currentprocess = currentprocess + (100 - currentprocess) / (total - i);
-                        this.Invoke(new MethodInvoker(() => { SetProgress(currentprocess, "上传中 " + currentprocess + "%"); }));
+                        currentProgress = currentProgress + (100 - currentProgress) / (total - i);
+                        this.Invoke(new MethodInvoker(() => { SetProgress(currentProgress, "上传中 " + currentProgress + "%"); }));
 
                         // Rejected records that are not ERROR_SUCCESS are dropped. Rejected
                         // ERROR_SUCCESS records stay in the list and keep the form out of the
@@ -1293,7 +1293,7 @@ namespace ExamManager
 
                         Twain.TwainStateChanged += new EventHandler<Twain32.TwainStateEventArgs>(
                                    _twain_TwainStateChanged);
-                        Twain.EndXfer += new EventHandler<Twain32.EndXferEventArgs>(_twain_endxfor);
+                        Twain.EndXfer += new EventHandler<Twain32.EndXferEventArgs>(_twain_EndXfer);
                         Twain.Acquire();
 
                     }
@@ -1566,7 +1566,7 @@ namespace ExamManager
 
                         Twain.TwainStateChanged += new EventHandler<Twain32.TwainStateEventArgs>(
                                    _twain_TwainStateChanged);
-                        Twain.EndXfer += new EventHandler<Twain32.EndXferEventArgs>(_twain_endxfor);
+                        Twain.EndXfer += new EventHandler<Twain32.EndXferEventArgs>(_twain_EndXfer);
 
                         Twain.Acquire();
 
@@ -2047,7 +2047,7 @@ namespace ExamManager
                                    _twain_TwainStateChanged);
                         // EndXfer is subscribed here and not in the designer, so pages are saved
                         // only for acquisitions started from this point.
-                        Twain.EndXfer += new EventHandler<Twain32.EndXferEventArgs>(_twain_endxfor);
+                        Twain.EndXfer += new EventHandler<Twain32.EndXferEventArgs>(_twain_EndXfer);
 
                         Twain.Acquire();
                     }
@@ -2261,8 +2261,8 @@ namespace ExamManager
             //这里转成json
             for (int i = 0; i < CGlobal.listListResult.Count; i++)
             {
-                int nProcess = (i) * 100 / CGlobal.listListResult.Count;
-                this.Invoke(new MethodInvoker(() => { SetProgress(nProcess, "转成json " + nProcess + "%"); }));
+                int nProgress = (i) * 100 / CGlobal.listListResult.Count;
+                this.Invoke(new MethodInvoker(() => { SetProgress(nProgress, "转成json " + nProgress + "%"); }));
                 
                 // ProcessDaTiKa removes element 0 from each entry in place.
                 ProcessDaTiKa(CGlobal.listListResult[i]);
@@ -2290,9 +2290,9 @@ namespace ExamManager
                 Thread.Sleep(10);
                 string file = files[k];
 
-                string str1 = Path.GetFileNameWithoutExtension(file);
+                string fileStem = Path.GetFileNameWithoutExtension(file);
                 int resultFlag = 0;
-                logger.Info("文件识别:" + str1);
+                logger.Info("文件识别:" + fileStem);
                 // str is reused for every page, and the native call writes the '#'-separated
                 // result into it. resultFlag carries the length back.
                 int nResult = RecogDigits_old(file, CGlobal.TempPathRects, str, ref resultFlag);
@@ -2372,9 +2372,9 @@ namespace ExamManager
                             // image is renamed with the page's file stem so images from different
                             // pages cannot collide in the rects folder.
                             int nzhu = int.Parse(tokens[2]);
-                            File.Move(CGlobal.TempPathRects + tokens[3], CGlobal.TempPathRects + str1 + "_" + tokens[3]);
+                            File.Move(CGlobal.TempPathRects + tokens[3], CGlobal.TempPathRects + fileStem + "_" + tokens[3]);
 
-                            curPupil.fileNameTifAry.Add(str1 + "_" + tokens[3]);
+                            curPupil.fileNameTifAry.Add(fileStem + "_" + tokens[3]);
                             int skip = 0;
                             int i = 4;
                             for (; skip < nzhu; skip++)
@@ -2425,8 +2425,8 @@ namespace ExamManager
                                     int noLen = int.Parse(tokens[i++]);
                                     i++;
                                     i++;
-                                    File.Move(CGlobal.TempPathRects + tokens[i], CGlobal.TempPathRects + str1 + "_" + tokens[i]);
-                                    string filename = str1 + "_" + tokens[i];
+                                    File.Move(CGlobal.TempPathRects + tokens[i], CGlobal.TempPathRects + fileStem + "_" + tokens[i]);
+                                    string filename = fileStem + "_" + tokens[i];
                                     zhu.outfilename.Add(filename);
                                     i++;
 
@@ -2559,7 +2559,7 @@ namespace ExamManager
                 curPupil = null;
             }
 
-            currentprocess = 0;
+            currentProgress = 0;
             Thread_Upload_old();
         }
 
@@ -2629,7 +2629,7 @@ namespace ExamManager
                     failcount = 0;
                     // Same gap-sharing progress as the rejection case. Example: at 0 with 4
                     // records left, it becomes 25.
-                    currentprocess = currentprocess + (100 - currentprocess) / (total - i);
+                    currentProgress = currentProgress + (100 - currentProgress) / (total - i);
                     PUPIL pupil = CGlobal.pupilAry[i];
 
                     // Moving the uploaded pages out of the scanned folder keeps them from being
@@ -2672,7 +2672,7 @@ namespace ExamManager
                         lastsuccess--;
                     CGlobal.pupilAry.RemoveAt(i);
 
-                    this.Invoke(new MethodInvoker(() => { SetProgress(currentprocess, "上传中 " + currentprocess + "%"); }));
+                    this.Invoke(new MethodInvoker(() => { SetProgress(currentProgress, "上传中 " + currentProgress + "%"); }));
                     i--;
                     total--;
                 }
@@ -2698,8 +2698,8 @@ namespace ExamManager
                     }
                     else
                     {
-                        currentprocess = currentprocess + (100 - currentprocess) / (total - i);
-                        this.Invoke(new MethodInvoker(() => { SetProgress(currentprocess, "上传中 " + currentprocess + "%"); }));
+                        currentProgress = currentProgress + (100 - currentProgress) / (total - i);
+                        this.Invoke(new MethodInvoker(() => { SetProgress(currentProgress, "上传中 " + currentProgress + "%"); }));
                     
                         if (CGlobal.pupilAry[i].errorcode != CGlobal.ERROR_SUCCESS)
                         {
