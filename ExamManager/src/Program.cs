@@ -12,12 +12,12 @@ namespace ExamManager
         /// <summary>
         /// 升级检查，调用Web接口
         /// </summary>
-        static bool CheckUpdate(string strResquestUrl, string strResquestJson, ref string strResponseJson)
+        static bool CheckUpdate(string strRequestUrl, string strRequestJson, ref string strResponseJson)
         {
             try
             {
                 //创建url请求对象
-                HttpWebRequest htpRequest = (HttpWebRequest)WebRequest.Create(strResquestUrl);
+                HttpWebRequest htpRequest = (HttpWebRequest)WebRequest.Create(strRequestUrl);
 
                 //根据web接口的要求设置请求的参数
                 htpRequest.ContentType = "application/json";
@@ -28,7 +28,7 @@ namespace ExamManager
                 //根据发送JSON参数
                 using (StreamWriter sw = new StreamWriter(htpRequest.GetRequestStream()))
                 {
-                    sw.Write(strResquestJson);
+                    sw.Write(strRequestJson);
                     sw.Flush();
                     sw.Close();
                 }
@@ -98,8 +98,8 @@ namespace ExamManager
                 // 将版本对象序列化成 JSON 字符串
                 string strRequestJson = JsonConvert.SerializeObject(ver);
                 string strResponseJson = null;
-                bool blsCheck = CheckUpdate(CGlobal.strVersionUrl, strRequestJson, ref strResponseJson);
-                if (blsCheck)
+                bool bIsCheck = CheckUpdate(CGlobal.strVersionUrl, strRequestJson, ref strResponseJson);
+                if (bIsCheck)
                 {
                     log.Info("检查升级：" + strResponseJson);
                     tagResponseVersion respVersion = JsonConvert.DeserializeObject<tagResponseVersion>(strResponseJson);

@@ -94,7 +94,7 @@ namespace ExamManager
 			this.Icon = (Icon)resources.GetObject("$this.Icon");
 			base.Name = "frmStartTest";
 			this.StartPosition = FormStartPosition.CenterScreen;
-			base.Load += this.frmStart_Load;
+			base.Load += this.frmStartTest_Load;
 			((ISupportInitialize)this.btnScanExam).EndInit();
 			((ISupportInitialize)this.btnOpenPDF).EndInit();
 			base.ResumeLayout(false);

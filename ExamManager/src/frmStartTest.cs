@@ -95,7 +95,7 @@ namespace ExamManager
 			}
 		}
 
-		private void frmStart_Load(object sender, EventArgs e)
+		private void frmStartTest_Load(object sender, EventArgs e)
 		{
 			CGlobal.bTestMode = true;
 			if (Directory.Exists(CGlobal.TempPathCompleted))
