@@ -554,7 +554,7 @@ namespace ExamManagerSonProcess
                 tokens.Insert(5, "-1");
             }
 
-            List<int> lineNumber = new List<int>();
+            List<int> splitList = new List<int>();
 
             // Records the index where each run of non-field tokens begins. For example, barcodes
             // at 5 and 6, fields at 7-10 and barcodes at 11 and 12 give [5, 11].
@@ -566,17 +566,17 @@ namespace ExamManagerSonProcess
                     string[] strResults = str_Recog_single.Split('|');
                     if (strResults.Length != 8)
                     {
-                        if (lineNumber.Count == 0)
+                        if (splitList.Count == 0)
                         {
-                            lineNumber.Add(i);
+                            splitList.Add(i);
                         }
                         else
                         {
                             // Only the start of a run is kept, so a barcode and its rect stay in
                             // one segment.
-                            if (i - lineNumber[lineNumber.Count - 1] > 1)
+                            if (i - splitList[splitList.Count - 1] > 1)
                             {
-                                lineNumber.Add(i);
+                                splitList.Add(i);
                             }
                         }
                     }
@@ -585,7 +585,7 @@ namespace ExamManagerSonProcess
 
             // Each segment runs from one run start up to the next. With [5, 11], indexes 5-10 form
             // one student. The last segment is handled after the loop.
-            for (int i = 0; i < lineNumber.Count; i++)
+            for (int i = 0; i < splitList.Count; i++)
             {
                 if (i > 0)
                 {
@@ -596,7 +596,7 @@ namespace ExamManagerSonProcess
                     pupilPage.Add(tokens[3]);
                     pupilPage.Add(tokens[4]);
 
-                    for (int j = lineNumber[i - 1]; j < lineNumber[i]; j++)
+                    for (int j = splitList[i - 1]; j < splitList[i]; j++)
                     {
                         pupilPage.Add(tokens[j]);
                     }
@@ -605,22 +605,22 @@ namespace ExamManagerSonProcess
                 }
             }
 
-            List<string> pupilPage2 = new List<string>();
-            pupilPage2.Add(tokens[0]);
-            pupilPage2.Add(tokens[1]);
-            pupilPage2.Add(tokens[2]);
-            pupilPage2.Add(tokens[3]);
-            pupilPage2.Add(tokens[4]);
+            List<string> lastPupilPage = new List<string>();
+            lastPupilPage.Add(tokens[0]);
+            lastPupilPage.Add(tokens[1]);
+            lastPupilPage.Add(tokens[2]);
+            lastPupilPage.Add(tokens[3]);
+            lastPupilPage.Add(tokens[4]);
 
-            // Index 5 is never a field after the insert above, so lineNumber has at least one
+            // Index 5 is never a field after the insert above, so splitList has at least one
             // entry here.
-            int lastPosi = lineNumber[lineNumber.Count - 1];
+            int lastPosi = splitList[splitList.Count - 1];
             for (int j = lastPosi; j < tokens.Count; j++)
             {
-                pupilPage2.Add(tokens[j]);
+                lastPupilPage.Add(tokens[j]);
             }
 
-            ProcessDaTiKaMode3Son(pupilPage2);
+            ProcessDaTiKaMode3Son(lastPupilPage);
         }
 
         /// <summary>
@@ -667,8 +667,8 @@ namespace ExamManagerSonProcess
                 // Index 0 of each result list is the return code as text, followed by the engine
                 // tokens.
                 listResult.Add(result.ToString());
-                String[] strss = stBuff.ToString().Split('#');
-                listResult.AddRange(strss);
+                String[] tokens = stBuff.ToString().Split('#');
+                listResult.AddRange(tokens);
 
                 CGlobal.listListResult.Add(listResult);
 
@@ -707,14 +707,14 @@ namespace ExamManagerSonProcess
         /// </summary>
         static void Thread_Upload()
         {
-            int nPupileNum = CGlobal.pupilAry.Count;
+            int nPupilNum = CGlobal.pupilAry.Count;
             // Any pupil at all clears bAllFailed, whatever its error code.
             CGlobal.bAllFailed = true;
 
             // pos ends as the index of the last pupil with ERROR_SUCCESS. Only that pupil can be
             // sent with isEnd set.
             int pos = -1;
-            for (int i = 0; i < nPupileNum; i++)
+            for (int i = 0; i < nPupilNum; i++)
             {
                 if (CGlobal.pupilAry[i].errorcode == CGlobal.ERROR_SUCCESS)
                 {
@@ -725,7 +725,7 @@ namespace ExamManagerSonProcess
             
 
             //上传学生试卷
-            for (int i = 0; i < nPupileNum; i++)
+            for (int i = 0; i < nPupilNum; i++)
             {
                 Thread.Sleep(10);
                 // A successful upload removes the pupil, and i is stepped back so the next pupil,
@@ -739,7 +739,7 @@ namespace ExamManagerSonProcess
 
                     CGlobal.pupilAry.RemoveAt(i);
                     i--;
-                    nPupileNum--;
+                    nPupilNum--;
                 }
             }
             
@@ -816,10 +816,10 @@ namespace ExamManagerSonProcess
 
             }
 
-            String responsJsonStr = JsonConvert.SerializeObject(pupiljson);
-            string strJasonStr = GetCurrentTime() + "上传的json为：" + "\r\n" + responsJsonStr + "\r\n\r\n";
-            byte[] buffer21 = System.Text.Encoding.UTF8.GetBytes(strJasonStr);
-            g_fileLog.Write(buffer21, 0, buffer21.Length);
+            String jsonStr = JsonConvert.SerializeObject(pupiljson);
+            string strJsonInfo = GetCurrentTime() + "上传的json为：" + "\r\n" + jsonStr + "\r\n\r\n";
+            byte[] bufferJson = System.Text.Encoding.UTF8.GetBytes(strJsonInfo);
+            g_fileLog.Write(bufferJson, 0, bufferJson.Length);
 
 
             HttpForm httpForm = new HttpForm(CGlobal.url);
@@ -829,25 +829,25 @@ namespace ExamManagerSonProcess
                 // reported.
                 httpForm = httpForm.AttachFile(pupiljson.fileNames[i], CGlobal.TempPathRects + pupiljson.fileNames[i]);
             }
-            httpForm = httpForm.SetValue("jsonStr", responsJsonStr);
+            httpForm = httpForm.SetValue("jsonStr", jsonStr);
 
 
             string strBeginUploadInfo = GetCurrentTime() + "开始上传：" + pupil.fileNameAry[0] + "\r\n";
-            byte[] buffer22 = System.Text.Encoding.UTF8.GetBytes(strBeginUploadInfo);
-            g_fileLog.Write(buffer22, 0, buffer22.Length);
+            byte[] bufferBeginUpload = System.Text.Encoding.UTF8.GetBytes(strBeginUploadInfo);
+            g_fileLog.Write(bufferBeginUpload, 0, bufferBeginUpload.Length);
 
-            HttpWebResponse responseTest = httpForm.Submit();
+            HttpWebResponse response = httpForm.Submit();
 
             string strEndUploadInfo = GetCurrentTime() + "上传结束：" + pupil.fileNameAry[0] + "\r\n";
-            byte[] buffer232 = System.Text.Encoding.UTF8.GetBytes(strEndUploadInfo);
-            g_fileLog.Write(buffer232, 0, buffer232.Length);
+            byte[] bufferEndUpload = System.Text.Encoding.UTF8.GetBytes(strEndUploadInfo);
+            g_fileLog.Write(bufferEndUpload, 0, bufferEndUpload.Length);
 
 
-            if (responseTest == null)
+            if (response == null)
             {
-                String str2 = GetCurrentTime() + "responseString为空：" + "\r\n" + "\r\n" + "\r\n";
-                byte[] buffer22222 = System.Text.Encoding.UTF8.GetBytes(str2);
-                g_fileLog.Write(buffer22222, 0, buffer22222.Length);
+                String strNoResponse = GetCurrentTime() + "responseString为空：" + "\r\n" + "\r\n" + "\r\n";
+                byte[] bufferNoResponse = System.Text.Encoding.UTF8.GetBytes(strNoResponse);
+                g_fileLog.Write(bufferNoResponse, 0, bufferNoResponse.Length);
 
                 // 300 marks no HTTP response. 400 below marks an answer code not in the known
                 // list.
@@ -856,52 +856,52 @@ namespace ExamManagerSonProcess
             }
 
 
-            System.IO.Stream streamTest = responseTest.GetResponseStream();
-            System.IO.StreamReader streamreaderTest = new System.IO.StreamReader(streamTest);
-            string responseStringTest = streamreaderTest.ReadToEnd();
-            responseTest.Close();
+            System.IO.Stream stream = response.GetResponseStream();
+            System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+            string responseString = streamReader.ReadToEnd();
+            response.Close();
             
             // Quotes are stripped so a JSON-quoted reply such as "OK@x" still matches. The reply
             // is code@info@info...
-            responseStringTest = responseStringTest.Replace("\"", "");
+            responseString = responseString.Replace("\"", "");
 
-            String[] resultsTest = responseStringTest.Split('@');
-
-
-            String responseStringTest2 = GetCurrentTime() + "responseString：" + "\r\n" + responseStringTest + "\r\n\r\n";
-            byte[] buffer223 = System.Text.Encoding.UTF8.GetBytes(responseStringTest2);
-            g_fileLog.Write(buffer223, 0, buffer223.Length);
+            String[] results = responseString.Split('@');
 
 
-            if (resultsTest[0] == "OK")
+            String strResponseInfo = GetCurrentTime() + "responseString：" + "\r\n" + responseString + "\r\n\r\n";
+            byte[] bufferResponse = System.Text.Encoding.UTF8.GetBytes(strResponseInfo);
+            g_fileLog.Write(bufferResponse, 0, bufferResponse.Length);
+
+
+            if (results[0] == "OK")
             {
                 pupil.nResponse = 0;
             }
-            else if (resultsTest[0] == "NO1")
+            else if (results[0] == "NO1")
             {
                 pupil.nResponse = 1;
             }
-            else if (resultsTest[0] == "NO2")
+            else if (results[0] == "NO2")
             {
                 pupil.nResponse = 2;
             }
-            else if (resultsTest[0] == "NO3")
+            else if (results[0] == "NO3")
             {
                 pupil.nResponse = 3;
             }
-            else if (resultsTest[0] == "NO4")
+            else if (results[0] == "NO4")
             {
                 pupil.nResponse = 4;
             }
-            else if (resultsTest[0] == "NO5")
+            else if (results[0] == "NO5")
             {
                 pupil.nResponse = 5;
             }
-            else if (resultsTest[0] == "NO6")
+            else if (results[0] == "NO6")
             {
                 pupil.nResponse = 6;
             }
-            else if (resultsTest[0] == "NO7")
+            else if (results[0] == "NO7")
             {
                 pupil.nResponse = 7;
             }
@@ -913,12 +913,12 @@ namespace ExamManagerSonProcess
 
             // Later parts replace CGlobal.returnInfo on each reply, so only the last pupil's extra
             // info remains.
-            if (resultsTest.Length >= 2)
+            if (results.Length >= 2)
             {
-                CGlobal.returnInfo = new string[resultsTest.Length - 1];
-                for (int j = 0; j < resultsTest.Length - 1; j++)
+                CGlobal.returnInfo = new string[results.Length - 1];
+                for (int j = 0; j < results.Length - 1; j++)
                 {
-                    CGlobal.returnInfo[j] = resultsTest[j + 1];
+                    CGlobal.returnInfo[j] = results[j + 1];
                 }
             }
 
