@@ -232,56 +232,50 @@ namespace ExamManager
 
         private void _twain_EndXfer(object sender, Saraff.Twain.Twain32.EndXferEventArgs e)
         {
+            try
             {
-                try
+                // Each transferred page is saved as a JPEG under the shared 5-digit counter,
+                // and the bitmap is disposed right away. The image codec takes the path as it
+                // is, so it gets this system's separators.
+                using (Bitmap image = (Bitmap)e.Image)
                 {
-                    // Each transferred page is saved as a JPEG under the shared 5-digit counter,
-                    // and the bitmap is disposed right away. The image codec takes the path as it
-                    // is, so it gets this system's separators.
-                    using (Bitmap image = (Bitmap)e.Image)
-                    {
-                        image.Save((CGlobal.TempPathScanned + (CGlobal.pageidx++).ToString("D5") + ".jpg").Replace('\\', Path.DirectorySeparatorChar));
-                        nCurPageCount++;
-                        SetProgress(0, "正在扫描中，已扫描" + nCurPageCount + "张答题卡");
-                    }
+                    image.Save((CGlobal.TempPathScanned + (CGlobal.pageidx++).ToString("D5") + ".jpg").Replace('\\', Path.DirectorySeparatorChar));
+                    nCurPageCount++;
+                    SetProgress(0, "正在扫描中，已扫描" + nCurPageCount + "张答题卡");
                 }
-                catch (Exception ex)
-                {
-                    System.Windows.Forms.MessageBox.Show(ex.Message, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show(ex.Message, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
 
         private void _twain_TwainStateChanged(object sender, Saraff.Twain.Twain32.TwainStateEventArgs e)
         {
+            try
             {
-                try
+                // The source leaving the enabled state means its scan UI was closed. The
+                // buttons are re-enabled once.
+                if ((e.TwainState & Twain32.TwainStateFlag.DSEnabled) == 0 && _isEnable)
                 {
-                    {
-                        // The source leaving the enabled state means its scan UI was closed. The
-                        // buttons are re-enabled once.
-                        if ((e.TwainState & Twain32.TwainStateFlag.DSEnabled) == 0 && _isEnable)
-                        {
-                            _isEnable = false;
-                            SetProgress(100, "已扫描" + nCurPageCount + "张答题卡，请开始识别");
-                            btnOK.Enabled = true;
-                            btnClose.Enabled = true;
-                            btnOK.ForeColor = Color.FromArgb(66, 161, 219);
-                            btnOK.BackColor = Color.White;
-                            btnCancel.Enabled = true;
-                            btnCancel.ForeColor = Color.FromArgb(117, 117, 117);
-                            btnCancel.BackColor = Color.White;
-                        }
-                        // The designer already subscribes this handler, and btnOK_Click subscribes
-                        // it again. The flag makes a repeated call see false and skip the reset.
-                        _isEnable = ((e.TwainState & Twain32.TwainStateFlag.DSEnabled) != 0);
-                    }
+                    _isEnable = false;
+                    SetProgress(100, "已扫描" + nCurPageCount + "张答题卡，请开始识别");
+                    btnOK.Enabled = true;
+                    btnClose.Enabled = true;
+                    btnOK.ForeColor = Color.FromArgb(66, 161, 219);
+                    btnOK.BackColor = Color.White;
+                    btnCancel.Enabled = true;
+                    btnCancel.ForeColor = Color.FromArgb(117, 117, 117);
+                    btnCancel.BackColor = Color.White;
                 }
-                catch (Exception ex)
-                {                    
-                    MessageBox.Show(ex.ToString());
-                }
+                // The designer already subscribes this handler, and btnOK_Click subscribes
+                // it again. The flag makes a repeated call see false and skip the reset.
+                _isEnable = ((e.TwainState & Twain32.TwainStateFlag.DSEnabled) != 0);
+            }
+            catch (Exception ex)
+            {                    
+                MessageBox.Show(ex.ToString());
             }
         }
 
@@ -325,26 +319,24 @@ namespace ExamManager
                     // from parts 1 to 4. Prefix "2" fills only subjectNo. Any other prefix keeps
                     // just the raw barcode.
                     string[] barCodes = barcode.Split('*');
+                    pupil.barCode = barcode;
+                    if (barCodes.Length > 0 )
                     {
-                        pupil.barCode = barcode;
-                        if (barCodes.Length > 0 )
+                        if (barCodes[0] == "1")
                         {
-                            if ((barCodes[0] == "1"))
-                            {
-                                if (barCodes.Length > 1)                                
-                                    pupil.taskId = barCodes[1];
-                                if (barCodes.Length > 2)
-                                    pupil.taskNo = barCodes[2];
-                                if (barCodes.Length > 3)
-                                    pupil.userIdPrefix = barCodes[3];
-                                if (barCodes.Length > 4)
-                                    pupil.subjectNo = barCodes[4];
-                            }
-                            else if ((barCodes[0] == "2"))
-                            {
-                                if (barCodes.Length > 4)
-                                    pupil.subjectNo = barCodes[4];
-                            }
+                            if (barCodes.Length > 1)                                
+                                pupil.taskId = barCodes[1];
+                            if (barCodes.Length > 2)
+                                pupil.taskNo = barCodes[2];
+                            if (barCodes.Length > 3)
+                                pupil.userIdPrefix = barCodes[3];
+                            if (barCodes.Length > 4)
+                                pupil.subjectNo = barCodes[4];
+                        }
+                        else if (barCodes[0] == "2")
+                        {
+                            if (barCodes.Length > 4)
+                                pupil.subjectNo = barCodes[4];
                         }
                     }
 
@@ -493,22 +485,19 @@ namespace ExamManager
                 return;
             }
 
+            // listResult[0][0] needs a non-empty barcode string.
+            if (listResult[0][0] == '1' || listResult[0][0] == '2')
             {
-                // listResult[0][0] needs a non-empty barcode string.
-                if ((listResult[0][0] == '1' || listResult[0][0] == '2'))
-                {
-                    ProcessDaTiKaMode1AndMode2(listResult);
-                    return;
-                }
-                if ((listResult[0][0] == '3'))
-                {
-                    ProcessDaTiKaMode3(listResult);
-                    return;
-                }
-
                 ProcessDaTiKaMode1AndMode2(listResult);
                 return;
             }
+            if (listResult[0][0] == '3')
+            {
+                ProcessDaTiKaMode3(listResult);
+                return;
+            }
+
+            ProcessDaTiKaMode1AndMode2(listResult);
         }
 
 
@@ -2185,21 +2174,19 @@ namespace ExamManager
                 }
 
 
+                // A valid QR code (longer than 10 characters) is copied the same way, for
+                // every barcode prefix.
+                if (IsErWeiMa(CGlobal.listListResult[i][1]))
                 {
-                    // A valid QR code (longer than 10 characters) is copied the same way, for
-                    // every barcode prefix.
-                    if (IsErWeiMa(CGlobal.listListResult[i][1]))
-                    {
-                        if (!IsErWeiMa(CGlobal.listListResult[i - 1][1]))
-                            CGlobal.listListResult[i - 1][1] = CGlobal.listListResult[i][1];
-                    }
-                    else
-                    {
-                        if (IsErWeiMa(CGlobal.listListResult[i - 1][1]))
-                            CGlobal.listListResult[i][1] = CGlobal.listListResult[i - 1][1];
-                    }
-
+                    if (!IsErWeiMa(CGlobal.listListResult[i - 1][1]))
+                        CGlobal.listListResult[i - 1][1] = CGlobal.listListResult[i][1];
                 }
+                else
+                {
+                    if (IsErWeiMa(CGlobal.listListResult[i - 1][1]))
+                        CGlobal.listListResult[i][1] = CGlobal.listListResult[i - 1][1];
+                }
+
             }
 
             this.Invoke(new MethodInvoker(() => { SetProgress(0, "删除无效页"); }));
